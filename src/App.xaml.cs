@@ -54,9 +54,10 @@ namespace _20110507LT
             {
                 // Message and stack trace are joined with no separator between them.
                 string errorMsg = e.ExceptionObject.Message + e.ExceptionObject.StackTrace;
-                // Backslashes are doubled, double quotes become single quotes and CRLF becomes a
-                // literal \n, so the text fits inside the double-quoted script string built below.
-                errorMsg = errorMsg.Replace("\\", "\\\\").Replace('"', '\'').Replace("\r\n", @"\n");
+                // Backslashes are doubled, double quotes become single quotes and this platform's
+                // line breaks become a literal \n, so the text fits inside the double-quoted script
+                // string built below.
+                errorMsg = errorMsg.Replace("\\", "\\\\").Replace('"', '\'').Replace(Environment.NewLine, @"\n");
 
                 // Throwing inside the page makes the browser show a script error.
                 System.Windows.Browser.HtmlPage.Window.Eval("throw new Error(\"Unhandled Error in Silverlight Application " + errorMsg + "\");");

@@ -1,0 +1,78 @@
+// Stand-in for the browser plug-in's part: it starts an application, sizes its root visual and
+// runs its frames, and raises Exit when the run ends.
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Windows.Controls;
+using System.Windows.Media.Animation;
+using Microsoft.Xna.Framework.Silverlight;
+
+namespace System.Windows
+{
+    public sealed class Plugin : IDisposable
+    {
+        private readonly Application application;
+        private readonly Stopwatch clock = new Stopwatch();
+
+        public Plugin(Application application)
+        {
+            this.application = application;
+            Step(application.RaiseStartup);
+            clock.Start();
+        }
+
+        public void Resize(double width, double height)
+        {
+            Step(() => application.RootVisual?.Resize(width, height));
+        }
+
+        /// <summary>
+        /// Completes the storyboards begun since the last frame, then draws the surfaces that
+        /// asked for it.
+        /// </summary>
+        public void Frame()
+        {
+            Step(() =>
+            {
+                Storyboard[] begun = Storyboard.Begun.ToArray();
+                Storyboard.Begun.Clear();
+                Array.ForEach(begun, storyboard => storyboard.RaiseCompleted());
+            });
+            Step(() =>
+            {
+                DrawingSurface[] invalidated = DrawingSurface.Invalidated.ToArray();
+                DrawingSurface.Invalidated.Clear();
+                Array.ForEach(invalidated, surface => surface.RaiseDraw(new DrawEventArgs(surface, GraphicsDeviceManager.Current.GraphicsDevice, clock.Elapsed)));
+            });
+        }
+
+        public void Dispose()
+        {
+            application.RaiseExit();
+            Storyboard.Begun.Clear();
+            DrawingSurface.Invalidated.Clear();
+        }
+
+        /// <summary>
+        /// An exception that escapes the application's handlers goes to its UnhandledException:
+        /// the run goes on when that handled it, and stops when it did not.
+        /// </summary>
+        private void Step(Action step)
+        {
+            try
+            {
+                step();
+            }
+            catch (Exception exception)
+            {
+                var e = new ApplicationUnhandledExceptionEventArgs(exception);
+                application.RaiseUnhandledException(e);
+                if (!e.Handled)
+                {
+                    throw;
+                }
+            }
+            Deployment.Current.Dispatcher.Run();
+        }
+    }
+}
