@@ -14,8 +14,9 @@ namespace Example
         {
             using (var plugin = new Plugin(new App()))
             {
+                int frames = int.Parse(args[2]);
                 plugin.Resize(double.Parse(args[0]), double.Parse(args[1]));
-                for (int frame = 0; frame < int.Parse(args[2]); frame++)
+                for (int frame = 0; frame < frames; frame++)
                 {
                     plugin.Frame();
                 }

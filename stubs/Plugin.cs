@@ -1,6 +1,7 @@
 // Stand-in for the browser plug-in's part: it starts an application, sizes its root visual and
 // runs its frames, and raises Exit when the run ends.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Controls;
@@ -32,18 +33,18 @@ namespace System.Windows
         /// </summary>
         public void Frame()
         {
-            Step(() =>
-            {
-                Storyboard[] begun = Storyboard.Begun.ToArray();
-                Storyboard.Begun.Clear();
-                Array.ForEach(begun, storyboard => storyboard.RaiseCompleted());
-            });
-            Step(() =>
-            {
-                DrawingSurface[] invalidated = DrawingSurface.Invalidated.ToArray();
-                DrawingSurface.Invalidated.Clear();
-                Array.ForEach(invalidated, surface => surface.RaiseDraw(new DrawEventArgs(surface, GraphicsDeviceManager.Current.GraphicsDevice, clock.Elapsed)));
-            });
+            Step(() => Array.ForEach(Take(Storyboard.Begun), storyboard => storyboard.RaiseCompleted()));
+            Step(() => Array.ForEach(Take(DrawingSurface.Invalidated), surface => surface.RaiseDraw(new DrawEventArgs(surface, GraphicsDeviceManager.Current.GraphicsDevice, clock.Elapsed))));
+        }
+
+        /// <summary>
+        /// Empties the set before its handlers run, so that what they add waits for the next frame.
+        /// </summary>
+        private static T[] Take<T>(HashSet<T> set)
+        {
+            T[] taken = set.ToArray();
+            set.Clear();
+            return taken;
         }
 
         public void Dispose()
