@@ -51,13 +51,16 @@ namespace _20110507LT
             // package.
             Stream stream = Application.GetResourceStream(new Uri("Cube.vs", UriKind.Relative)).Stream;
             vertexShader = VertexShader.FromStream(resourceDevice, stream);
+            stream.Dispose();
 
             stream = Application.GetResourceStream(new Uri("Cube.ps", UriKind.Relative)).Stream;
             pixelShader = PixelShader.FromStream(resourceDevice, stream);
+            stream.Dispose();
 
             Stream imageStream = Application.GetResourceStream(new Uri("20110507LT.png", UriKind.Relative)).Stream;
             BitmapImage image = new BitmapImage();
             image.SetSource(imageStream);
+            imageStream.Dispose();
 
             // The image is copied into a texture with no mip levels, so it is sampled at full size
             // only.
