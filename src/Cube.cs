@@ -157,10 +157,10 @@ namespace _20110507LT
         {
             Matrix scale = Matrix.CreateScale(1);
             Matrix accumulatedTransform=Matrix.Identity;
-            Matrix rotateY = Matrix.CreateFromYawPitchRoll(State.sliderYawVal, State.sliderPitchVal, State.sliderRollVal);
+            Matrix rotation = Matrix.CreateFromYawPitchRoll(State.sliderYawVal, State.sliderPitchVal, State.sliderRollVal);
             // Scale 1 and the identity leave only the rotation; with row vectors, transforms apply
             // left to right.
-            Matrix local = scale * rotateY  * accumulatedTransform;
+            Matrix local = scale * rotation  * accumulatedTransform;
 
             Matrix worldViewProj = local * viewProjection;
 
