@@ -8,7 +8,7 @@ namespace _20110507LT
         public static float sliderYawVal = 0.0f;
         public static float sliderPitchVal = 0.0f;
         /// <summary>
-        /// Never changed in the shown code, so the cube does not roll.
+        /// Nothing changes it, so the cube does not roll.
         /// </summary>
         public static float sliderRollVal = 0.0f;
     }
